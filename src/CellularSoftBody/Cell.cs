@@ -280,7 +280,7 @@ namespace CellularSoftBody
         {
             double ra = a % PIdouble;
             double rb = b % PIdouble;
-            double d0 = (ra - rb) % PIdouble;
+            double d0 = (ra + PIdouble - rb) % PIdouble;
             double d1 = (rb + PIdouble - ra) % PIdouble;
             if (d0 < d1)
                 return -d0;

@@ -41,17 +41,17 @@ namespace CellularSoftBody
 
         public double MilliSeconds
         {
-            get { return (_elapsed * 1000) / Counter.Frequency; }
+            get { return (_elapsed * 1000.0) / Counter.Frequency; }
         }
 
         public double MicroSeconds
         {
-            get { return (_elapsed * 1000000) / Counter.Frequency; }
+            get { return (_elapsed * 1000000.0) / Counter.Frequency; }
         }
 
         public double NanoSeconds
         {
-            get { return (_elapsed * 1000000000) / Counter.Frequency; }
+            get { return (_elapsed * 1000000000.0) / Counter.Frequency; }
         }
 
         public override string ToString()

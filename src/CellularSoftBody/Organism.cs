@@ -259,8 +259,8 @@ namespace CellularSoftBody
                                 if (cell.n5 != null)
                                 {
                                     cs += 1.0;
-                                    midPX += (cell.n5.x + (Math.Cos(((cell.n5.dir + (Math.PI / 6.0)) - 3.0)) * cell.n5.radius));
-                                    midPY += (cell.n5.y + (Math.Sin(((cell.n5.dir + (Math.PI / 6.0)) - 3.0)) * cell.n5.radius));
+                                    midPX += (cell.n5.x + (Math.Cos((cell.n5.dir - (Math.PI / 2.0))) * cell.n5.radius));
+                                    midPY += (cell.n5.y + (Math.Sin((cell.n5.dir - (Math.PI / 2.0))) * cell.n5.radius));
                                 }
                                 midPX /= cs;
                                 midPY /= cs;
