@@ -83,11 +83,11 @@ namespace CellularSoftBody
                 {
                     curCell = cells[cx, cy];
                 }
-                else if (cx < 50 - 1)
+                else if (cx < cellArrayWidth - 1)
                 {
                     cx++;
                 }
-                else if (cy < 50 - 1)
+                else if (cy < cellArrayHeight - 1)
                 {
                     cx = 0;
                     cy++;
@@ -157,14 +157,14 @@ namespace CellularSoftBody
                                 if (cell.n1 != null)
                                 {
                                     cs += 1.0;
-                                    midPX += (cell.n1.x + (Math.Cos((cell.n1.dir - (Math.PI / 6.0))) * cell.n1.radius));
-                                    midPY += (cell.n1.y + (Math.Sin((cell.n1.dir - (Math.PI / 6.0))) * cell.n1.radius));
+                                    midPX += (cell.n1.x + (Math.Cos((cell.n1.dir - PIsixth)) * cell.n1.radius));
+                                    midPY += (cell.n1.y + (Math.Sin((cell.n1.dir - PIsixth)) * cell.n1.radius));
                                 }
                                 if (cell.n2 != null)
                                 {
                                     cs += 1.0;
-                                    midPX += (cell.n2.x + (Math.Cos((cell.n2.dir + (Math.PI / 2.0))) * cell.n2.radius));
-                                    midPY += (cell.n2.y + (Math.Sin((cell.n2.dir + (Math.PI / 2.0))) * cell.n2.radius));
+                                    midPX += (cell.n2.x + (Math.Cos((cell.n2.dir + PIhalf)) * cell.n2.radius));
+                                    midPY += (cell.n2.y + (Math.Sin((cell.n2.dir + PIhalf)) * cell.n2.radius));
                                 }
                                 midPX /= cs;
                                 midPY /= cs;
@@ -184,13 +184,13 @@ namespace CellularSoftBody
                             {
                                 Cell cell = subProgramCell;
                                 double cs = 1.0;
-                                midPX = cell.x + (Math.Cos((cell.dir - (1.0 * (Math.PI / 2.0)))) * cell.radius);
-                                midPY = cell.y + (Math.Sin((cell.dir - (1.0 * (Math.PI / 2.0)))) * cell.radius);
+                                midPX = cell.x + (Math.Cos((cell.dir - PIhalf)) * cell.radius);
+                                midPY = cell.y + (Math.Sin((cell.dir - PIhalf)) * cell.radius);
                                 if (cell.n2 != null)
                                 {
                                     cs += 1.0;
-                                    midPX += (cell.n2.x + (Math.Cos((cell.n2.dir + (Math.PI / 6.0))) * cell.n2.radius));
-                                    midPY += (cell.n2.y + (Math.Sin((cell.n2.dir + (Math.PI / 6.0))) * cell.n2.radius));
+                                    midPX += (cell.n2.x + (Math.Cos((cell.n2.dir + PIsixth)) * cell.n2.radius));
+                                    midPY += (cell.n2.y + (Math.Sin((cell.n2.dir + PIsixth)) * cell.n2.radius));
                                 }
                                 if (cell.n3 != null)
                                 {
@@ -216,13 +216,13 @@ namespace CellularSoftBody
                             {
                                 Cell cell = subProgramCell;
                                 double cs = 1.0;
-                                midPX = cell.x + (Math.Cos((cell.dir - (Math.PI / 6.0))) * cell.radius);
-                                midPY = cell.y + (Math.Sin((cell.dir - (Math.PI / 6.0))) * cell.radius);
+                                midPX = cell.x + (Math.Cos((cell.dir - PIsixth)) * cell.radius);
+                                midPY = cell.y + (Math.Sin((cell.dir - PIsixth)) * cell.radius);
                                 if (cell.n3 != null)
                                 {
                                     cs += 1.0;
-                                    midPX += (cell.n3.x + (Math.Cos((cell.n3.dir + (Math.PI / 2.0))) * cell.n3.radius));
-                                    midPY += (cell.n3.y + (Math.Sin((cell.n3.dir + (Math.PI / 2.0))) * cell.n3.radius));
+                                    midPX += (cell.n3.x + (Math.Cos((cell.n3.dir + PIhalf)) * cell.n3.radius));
+                                    midPY += (cell.n3.y + (Math.Sin((cell.n3.dir + PIhalf)) * cell.n3.radius));
                                 }
                                 if (cell.n4 != null)
                                 {
@@ -248,8 +248,8 @@ namespace CellularSoftBody
                             {
                                 Cell cell = subProgramCell;
                                 double cs = 1.0;
-                                midPX = cell.x + (Math.Cos((cell.dir + (Math.PI / 6.0))) * cell.radius);
-                                midPY = cell.y + (Math.Sin((cell.dir + (Math.PI / 6.0))) * cell.radius);
+                                midPX = cell.x + (Math.Cos((cell.dir + PIsixth)) * cell.radius);
+                                midPY = cell.y + (Math.Sin((cell.dir + PIsixth)) * cell.radius);
                                 if (cell.n4 != null)
                                 {
                                     cs += 1.0;
@@ -259,8 +259,8 @@ namespace CellularSoftBody
                                 if (cell.n5 != null)
                                 {
                                     cs += 1.0;
-                                    midPX += (cell.n5.x + (Math.Cos((cell.n5.dir - (Math.PI / 2.0))) * cell.n5.radius));
-                                    midPY += (cell.n5.y + (Math.Sin((cell.n5.dir - (Math.PI / 2.0))) * cell.n5.radius));
+                                    midPX += (cell.n5.x + (Math.Cos((cell.n5.dir - PIhalf)) * cell.n5.radius));
+                                    midPY += (cell.n5.y + (Math.Sin((cell.n5.dir - PIhalf)) * cell.n5.radius));
                                 }
                                 midPX /= cs;
                                 midPY /= cs;
@@ -280,8 +280,8 @@ namespace CellularSoftBody
                             {
                                 Cell cell = subProgramCell;
                                 double cs = 1.0;
-                                midPX = cell.x + (Math.Cos((cell.dir + (Math.PI / 2.0))) * cell.radius);
-                                midPY = cell.y + (Math.Sin((cell.dir + (Math.PI / 2.0))) * cell.radius);
+                                midPX = cell.x + (Math.Cos((cell.dir + PIhalf)) * cell.radius);
+                                midPY = cell.y + (Math.Sin((cell.dir + PIhalf)) * cell.radius);
                                 if (cell.n5 != null)
                                 {
                                     cs += 1.0;
@@ -291,8 +291,8 @@ namespace CellularSoftBody
                                 if (cell.n6 != null)
                                 {
                                     cs += 1.0;
-                                    midPX += (cell.n6.x + (Math.Cos((cell.n6.dir - (Math.PI / 6.0))) * cell.n6.radius));
-                                    midPY += (cell.n6.y + (Math.Sin((cell.n6.dir - (Math.PI / 6.0))) * cell.n6.radius));
+                                    midPX += (cell.n6.x + (Math.Cos((cell.n6.dir - PIsixth)) * cell.n6.radius));
+                                    midPY += (cell.n6.y + (Math.Sin((cell.n6.dir - PIsixth)) * cell.n6.radius));
                                 }
                                 midPX /= cs;
                                 midPY /= cs;
