@@ -73,15 +73,15 @@ namespace CellularSoftBody
         // Draw all Cells
         public void Draw(Graphics g)
         {
-            Cell curCell = null;
+            Cell firstCell = null;
             int cx = 0;
             int cy = 0;
             bool breaker = false;
-            while (curCell == null && !breaker)
+            while (firstCell == null && !breaker)
             {
                 if (cells[cx, cy] != null)
                 {
-                    curCell = cells[cx, cy];
+                    firstCell = cells[cx, cy];
                 }
                 else if (cx < cellArrayWidth - 1)
                 {
@@ -100,14 +100,14 @@ namespace CellularSoftBody
             if (!breaker)
             {
                 int i = 1;
-                Cell subProgramCell = curCell;
+                Cell outlineCell = firstCell;
                 bool isFirst = true;
                 bool broken = false;
                 List<PointF> points = new List<PointF>();
 
                 while (!broken)
                 {
-                    if (subProgramCell == curCell && i == 1 && !isFirst)
+                    if (outlineCell == firstCell && i == 1 && !isFirst)
                     {
                         broken = true;
                     }
@@ -118,7 +118,7 @@ namespace CellularSoftBody
                     {
                         case 1:
                             {
-                                Cell cell = subProgramCell;
+                                Cell cell = outlineCell;
                                 double cs = 1.0;
                                 midPX = cell.x + (Math.Cos((cell.dir + 2.617993877991494)) * cell.radius);
                                 midPY = cell.y + (Math.Sin((cell.dir + 2.617993877991494)) * cell.radius);
@@ -138,7 +138,7 @@ namespace CellularSoftBody
                                 midPY /= cs;
                                 if (cell.n2 != null)
                                 {
-                                    subProgramCell = cell.n2;
+                                    outlineCell = cell.n2;
                                     i = 6;
                                 }
                                 else
@@ -150,7 +150,7 @@ namespace CellularSoftBody
 
                         case 2:
                             {
-                                Cell cell = subProgramCell;
+                                Cell cell = outlineCell;
                                 double cs = 1.0;
                                 midPX = cell.x + (Math.Cos((cell.dir - 2.617993877991494)) * cell.radius);
                                 midPY = cell.y + (Math.Sin((cell.dir - 2.617993877991494)) * cell.radius);
@@ -170,7 +170,7 @@ namespace CellularSoftBody
                                 midPY /= cs;
                                 if (cell.n3 != null)
                                 {
-                                    subProgramCell = cell.n3;
+                                    outlineCell = cell.n3;
                                     i = 1;
                                 }
                                 else
@@ -182,7 +182,7 @@ namespace CellularSoftBody
 
                         case 3:
                             {
-                                Cell cell = subProgramCell;
+                                Cell cell = outlineCell;
                                 double cs = 1.0;
                                 midPX = cell.x + (Math.Cos((cell.dir - PIhalf)) * cell.radius);
                                 midPY = cell.y + (Math.Sin((cell.dir - PIhalf)) * cell.radius);
@@ -202,7 +202,7 @@ namespace CellularSoftBody
                                 midPY /= cs;
                                 if (cell.n4 != null)
                                 {
-                                    subProgramCell = cell.n4;
+                                    outlineCell = cell.n4;
                                     i = 2;
                                 }
                                 else
@@ -214,7 +214,7 @@ namespace CellularSoftBody
 
                         case 4:
                             {
-                                Cell cell = subProgramCell;
+                                Cell cell = outlineCell;
                                 double cs = 1.0;
                                 midPX = cell.x + (Math.Cos((cell.dir - PIsixth)) * cell.radius);
                                 midPY = cell.y + (Math.Sin((cell.dir - PIsixth)) * cell.radius);
@@ -234,7 +234,7 @@ namespace CellularSoftBody
                                 midPY /= cs;
                                 if (cell.n5 != null)
                                 {
-                                    subProgramCell = cell.n5;
+                                    outlineCell = cell.n5;
                                     i = 3;
                                 }
                                 else
@@ -246,7 +246,7 @@ namespace CellularSoftBody
 
                         case 5:
                             {
-                                Cell cell = subProgramCell;
+                                Cell cell = outlineCell;
                                 double cs = 1.0;
                                 midPX = cell.x + (Math.Cos((cell.dir + PIsixth)) * cell.radius);
                                 midPY = cell.y + (Math.Sin((cell.dir + PIsixth)) * cell.radius);
@@ -266,7 +266,7 @@ namespace CellularSoftBody
                                 midPY /= cs;
                                 if (cell.n6 != null)
                                 {
-                                    subProgramCell = cell.n6;
+                                    outlineCell = cell.n6;
                                     i = 4;
                                 }
                                 else
@@ -278,7 +278,7 @@ namespace CellularSoftBody
 
                         case 6:
                             {
-                                Cell cell = subProgramCell;
+                                Cell cell = outlineCell;
                                 double cs = 1.0;
                                 midPX = cell.x + (Math.Cos((cell.dir + PIhalf)) * cell.radius);
                                 midPY = cell.y + (Math.Sin((cell.dir + PIhalf)) * cell.radius);
@@ -298,7 +298,7 @@ namespace CellularSoftBody
                                 midPY /= cs;
                                 if (cell.n1 != null)
                                 {
-                                    subProgramCell = cell.n1;
+                                    outlineCell = cell.n1;
                                     i = 5;
                                 }
                                 else
