@@ -363,7 +363,7 @@ namespace CellularSoftBody
             surfaceArea = 6 - neighbours;
             initialized = true;
 
-            translationFrictionMultiplier = 1 - (Config.translationFriction * ((((double)surfaceArea) + 6) / (6.0)));
+            translationFrictionMultiplier = 1 - (Config.translationFriction * ((surfaceArea + 6) / 6.0));
             rotationFrictionMultiplier = 1 - Config.rotationFriction;
         }
 

@@ -190,7 +190,7 @@ namespace CellularSoftBody
                 double halfSizet = sizet / 2;
                 Cell c = new Cell((float)(halfSizet + (random.NextDouble() * (Config.WIDTH - sizet))), (float)(halfSizet + (random.NextDouble() * (Config.HEIGHT - sizet))), sizet, o3);
                 o3.AddCell(0, 0, c);
-                for (int j = 0; j < cells.Count && !false; j++)
+                for (int j = 0; j < cells.Count; j++)
                 {
                     Cell d = cells.ElementAt(j);
                     if (d != c)

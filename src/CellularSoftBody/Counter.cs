@@ -36,7 +36,7 @@ namespace CellularSoftBody
 
         public double Seconds
         {
-            get { return (double)_elapsed / (double)Counter.Frequency; }
+            get { return (double)_elapsed / Counter.Frequency; }
         }
 
         public double MilliSeconds
