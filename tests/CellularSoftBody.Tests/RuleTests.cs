@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CellularSoftBody.Tests
 {
-    // Rules the jobs rest on; Controller keeps its state in static fields,
+    // Rules the simulation rests on; Controller keeps its state in static fields,
     // so no tests run in parallel (xunit.runner.json)
     public class RuleTests
     {

@@ -35,16 +35,16 @@ namespace CellularSoftBody.Tests
         }
     }
 
-    // Runs the jobs in their number order, closing last
-    public class ByName : ITestCaseOrderer
+    // Runs the tests in the order they are written, closing last
+    public class InWrittenOrder : ITestCaseOrderer
     {
         public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
         {
-            return testCases.OrderBy(t => t.TestMethod.Method.Name);
+            return testCases.OrderBy(t => ((IReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
         }
     }
 
-    [TestCaseOrderer("CellularSoftBody.Tests.ByName", "CellularSoftBody.Tests")]
+    [TestCaseOrderer("CellularSoftBody.Tests.InWrittenOrder", "CellularSoftBody.Tests")]
     public class WindowTests : IClassFixture<WindowFixture>
     {
         WindowFixture fixture;
@@ -64,7 +64,7 @@ namespace CellularSoftBody.Tests
         }
 
         [Fact]
-        public void Job1_Start_ShowsBothOrganismsAndFreeCells_AndTheRedOneSwims()
+        public void Start_ShowsBothOrganismsAndFreeCells_AndTheRedOneSwims()
         {
             Assert.Equal(new System.Drawing.Size(Config.WIDTH, Config.HEIGHT), fixture.window.ClientSize);
             Assert.Equal(302, Controller.organisms.Count);
@@ -74,7 +74,7 @@ namespace CellularSoftBody.Tests
         }
 
         [Fact]
-        public void Job2_Steer_ArrowKeysSetTheirFields_AndUpSwimsTheBlueOne()
+        public void Steer_ArrowKeysSetTheirFields_AndUpSwimsTheBlueOne()
         {
             Cell head = Controller.o2.GetCell(0, 2);
             double startX = head.x;
@@ -94,7 +94,7 @@ namespace CellularSoftBody.Tests
         }
 
         [Fact]
-        public void Job4_Tearing_AStretchedCellBreaksOffIntoAnOrganismOfItsOwn()
+        public void Tearing_AStretchedCellBreaksOffIntoAnOrganismOfItsOwn()
         {
             int before = Controller.organisms.Count;
             Cell tip = Controller.o2.GetCell(20, 2);
@@ -109,7 +109,7 @@ namespace CellularSoftBody.Tests
         }
 
         [Fact]
-        public void Job5_Close_EndsBothThreads()
+        public void Close_EndsBothThreads()
         {
             Thread simulation = (Thread)typeof(Controller).GetField("simulationThread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             object gEngine = typeof(Controller).GetField("gEngine", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
